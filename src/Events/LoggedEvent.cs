@@ -1,0 +1,11 @@
+using Prism.Events;
+
+namespace Lantatro.App.Events
+{
+    /// <summary>
+    ///     登录成功事件
+    /// </summary>
+    public class LoggedEvent : PubSubEvent
+    {
+    }
+}

@@ -1,0 +1,26 @@
+using System;
+using System.Windows.Controls;
+using Prism.Regions;
+
+namespace Lantatro.App.Views;
+
+/// <summary>
+///     AuthView.xaml 的交互逻辑
+/// </summary>
+public partial class AuthView : UserControl
+{
+    private readonly IRegionManager _regionManager;
+
+    public AuthView(IRegionManager regionManager)
+    {
+        _regionManager = regionManager;
+        RegionManager.SetRegionManager(this, _regionManager);
+        InitializeComponent();
+    }
+
+    protected override void OnInitialized(EventArgs e)
+    {
+        base.OnInitialized(e);
+        _regionManager.RequestNavigate("AuthRegion", nameof(LoginView));
+    }
+}
