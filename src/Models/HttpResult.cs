@@ -11,4 +11,17 @@ namespace Lantatro.App.Models
 
         public T Value { get; }
     }
+
+    public class HttpResult
+    {
+        protected internal HttpResult(bool success, string errorCode)
+        {
+            Success = success;
+            ErrorCode = errorCode;
+        }
+
+        public bool Success { get; }
+
+        public string ErrorCode { get; }
+    }
 }

@@ -1,5 +1,5 @@
 /*
- * Switches the computer's time zone from an IANA or Windows zone identifier. Change resolves the
+ * Switches the computer's time zone from an IANA or Windows zone identifier. ChangeTimeZone resolves the
  * identifier, fills the dynamic Win32 time-zone structure, and enables SeTimeZonePrivilege only
  * around the kernel32 call. On systems older than NT major version 6 it copies the shared leading
  * fields into the plain structure and uses the older API instead. After a successful call it
@@ -11,7 +11,7 @@ using TimeZoneConverter;
 
 namespace Lantatro.App.Managers
 {
-    internal static class TimeZone
+    internal static class TimeZoneManager
     {
         /// <summary>
         /// Fields are marshalled in declaration order, so their order and fixed string widths must
@@ -54,7 +54,7 @@ namespace Lantatro.App.Managers
         /// 修改时区
         /// </summary>
         /// <param name="timeZone">时区标识</param>
-        public static bool Change(string timeZone)
+        public static bool ChangeTimeZone(string timeZone)
         {
             bool result;
 

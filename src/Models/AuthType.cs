@@ -1,0 +1,8 @@
+namespace Lantatro.App.Models
+{
+    public enum AuthType
+    {
+        None,
+        Password
+    }
+}

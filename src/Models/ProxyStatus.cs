@@ -1,0 +1,10 @@
+namespace Lantatro.App.Models
+{
+    public enum ProxyStatus
+    {
+        New,
+        Online,
+        Offline,
+        Other
+    }
+}
