@@ -273,7 +273,7 @@ public class AuthViewModel : BindableBase
         {
             try
             {
-                System.Diagnostics.Process.Start(FORGET_URL);
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(FORGET_URL) { UseShellExecute = true });
             }
             catch (Exception ex)
             {

@@ -18,6 +18,7 @@ public partial class MainView : UserControl
         _regionManager = regionManager;
         RegionManager.SetRegionManager(this, _regionManager);
         InitializeComponent();
+        Loaded += (_, _) => (DataContext as ViewModels.MainViewModel)?.ViewLoadedCommand.Execute();
     }
 
     protected override void OnInitialized(EventArgs e)

@@ -1,3 +1,4 @@
+using Lantatro.App.Enums;
 using Lantatro.App.Events;
 using Lantatro.App.Managers;
 using System;

@@ -11,4 +11,9 @@ public partial class ForwardingView : Border
     {
         InitializeComponent();
     }
+
+    private void OnSelectionChanged(object sender, SelectionChangedEventArgs e)
+    {
+        ((ViewModels.Dialogs.ForwardingViewModel)DataContext).SelectCommand.Execute(ForwardDataGrid.SelectedItem as Models.PortForwarding);
+    }
 }
