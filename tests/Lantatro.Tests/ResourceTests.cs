@@ -20,7 +20,7 @@ public class ResourceTests
         {
             var dictionary = XDocument.Load(Path.Combine(Source, "Resources", "Languages", $"{code}.xaml")).Root.Elements()
                 .ToDictionary(e => (string)e.Attribute(x + "Key"), e => e.Value);
-            Assert.Empty(read.Where(key => string.IsNullOrWhiteSpace(dictionary.GetValueOrDefault(key))));
+            Assert.DoesNotContain(read, key => string.IsNullOrWhiteSpace(dictionary.GetValueOrDefault(key)));
             Assert.Contains("{0}", dictionary["Text.Proxy.Message.Connect.Successfully"]);
         }
     }
