@@ -72,6 +72,7 @@ namespace Lantatro.NetProxy.Listeners
             var remoteEndPoint = client.Client.RemoteEndPoint;
             TcpClient tunnel = null;
             var accepted = false;
+            var forwarded = 0;
             using var registration = _cancellation.Token.Register(() => { client.Close(); tunnel?.Close(); });
             try
             {
@@ -122,13 +123,16 @@ namespace Lantatro.NetProxy.Listeners
                     }
                     else
                     {
-                        await tunnel.GetStream().WriteAsync(Encoding.ASCII.GetBytes(request.Forwarded));
+                        var bytes = Encoding.ASCII.GetBytes(request.Forwarded);
+                        await tunnel.GetStream().WriteAsync(bytes);
+                        forwarded = bytes.Length;
+                        Report(remoteEndPoint, ThroughputType.Sent, forwarded);
                     }
                 }
 
                 if (tunnel is not null)
                 {
-                    await RelayAsync(stream, tunnel.GetStream(), remoteEndPoint);
+                    await RelayAsync(stream, tunnel.GetStream(), remoteEndPoint, forwarded);
                 }
             }
             catch (Exception)
@@ -262,17 +266,19 @@ namespace Lantatro.NetProxy.Listeners
             return null;
         }
 
-        private async Task RelayAsync(Stream client, Stream tunnel, EndPoint remoteEndPoint)
+        /// <summary>
+        /// Sent counts on from the bytes of a request already sent on.
+        /// </summary>
+        private async Task RelayAsync(Stream client, Stream tunnel, EndPoint remoteEndPoint, int sentBytes)
         {
-            var sent = PumpAsync(client, tunnel, remoteEndPoint, ThroughputType.Sent);
-            var received = PumpAsync(tunnel, client, remoteEndPoint, ThroughputType.Received);
+            var sent = PumpAsync(client, tunnel, remoteEndPoint, ThroughputType.Sent, sentBytes);
+            var received = PumpAsync(tunnel, client, remoteEndPoint, ThroughputType.Received, 0);
             await Task.WhenAny(sent, received);
         }
 
-        private async Task PumpAsync(Stream source, Stream destination, EndPoint remoteEndPoint, ThroughputType throughputType)
+        private async Task PumpAsync(Stream source, Stream destination, EndPoint remoteEndPoint, ThroughputType throughputType, int total)
         {
             var buffer = new byte[81920];
-            var total = 0;
             int read;
             try
             {
@@ -280,17 +286,22 @@ namespace Lantatro.NetProxy.Listeners
                 {
                     await destination.WriteAsync(buffer.AsMemory(0, read), _cancellation.Token);
                     total += read;
-                    _reporter?.Report(new ClientReportArgs
-                    {
-                        RemoteEndPoint = remoteEndPoint,
-                        ThroughputType = throughputType,
-                        TotalBytes = total
-                    });
+                    Report(remoteEndPoint, throughputType, total);
                 }
             }
             catch (Exception)
             {
             }
+        }
+
+        private void Report(EndPoint remoteEndPoint, ThroughputType throughputType, int total)
+        {
+            _reporter?.Report(new ClientReportArgs
+            {
+                RemoteEndPoint = remoteEndPoint,
+                ThroughputType = throughputType,
+                TotalBytes = total
+            });
         }
 
         private static async Task WriteStatusAsync(Stream stream, string status, string headers = "")

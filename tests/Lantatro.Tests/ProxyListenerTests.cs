@@ -85,8 +85,10 @@ public class ProxyListenerTests : IDisposable
         await client.WriteAsync(Encoding.ASCII.GetBytes(
             $"GET http://{_echo}/path?q=1 HTTP/1.1\r\nHost: {_echo}\r\nProxy-Authorization: Basic {basic}\r\n\r\n"));
         // The echo server sends the forwarded request back.
-        Assert.Equal($"GET /path?q=1 HTTP/1.1\r\nHost: {_echo}\r\n\r\n", await Peers.ReadHeaderAsync(client));
+        var forwarded = $"GET /path?q=1 HTTP/1.1\r\nHost: {_echo}\r\n\r\n";
+        Assert.Equal(forwarded, await Peers.ReadHeaderAsync(client));
         Assert.Equal(_echo.Port, Assert.Single(_reporter.AcceptedArgs).TargetPort);
+        Assert.Equal(forwarded.Length, Assert.Single(_reporter.Reports, x => x.ThroughputType == ThroughputType.Sent).TotalBytes);
     }
 
     [Fact]
