@@ -93,8 +93,7 @@ namespace Lantatro.NetProxy.Listeners
                     Accept(remoteEndPoint, target.Value.Host, target.Value.Port, ProxyType.Socks5);
                     accepted = true;
                     tunnel = await OpenTunnelAsync(target.Value.Host, target.Value.Port);
-                    // Reply: version, status, reserved, then a zero IPv4 bound address and port.
-                    await stream.WriteAsync(new byte[] { SOCKS_VERSION, (byte)(tunnel is null ? 1 : 0), 0, 1, 0, 0, 0, 0, 0, 0 });
+                    await SocksReplyAsync(stream, (byte)(tunnel is null ? 1 : 0));
                 }
                 else
                 {
@@ -160,11 +159,12 @@ namespace Lantatro.NetProxy.Listeners
             });
         }
 
+        /// <summary>
+        /// Compares given credentials; only asked while authentication is on.
+        /// </summary>
         private bool IsAuthorized(string username, string password)
         {
-            var authentication = _configuration.Authentication;
-            return authentication?.Enabled != true ||
-                   (username == authentication.Username && password == authentication.Password);
+            return username == _configuration.Authentication.Username && password == _configuration.Authentication.Password;
         }
 
         /// <summary>
@@ -233,7 +233,7 @@ namespace Lantatro.NetProxy.Listeners
             if (head[1] != 1 || host is null)
             {
                 // Only CONNECT is served: command or address type not supported.
-                await stream.WriteAsync(new byte[] { SOCKS_VERSION, (byte)(host is null ? 8 : 7), 0, 1, 0, 0, 0, 0, 0, 0 });
+                await SocksReplyAsync(stream, (byte)(host is null ? 8 : 7));
                 return null;
             }
             return (host, port[0] << 8 | port[1]);
@@ -302,6 +302,14 @@ namespace Lantatro.NetProxy.Listeners
                 ThroughputType = throughputType,
                 TotalBytes = total
             });
+        }
+
+        /// <summary>
+        /// Reply: version, status, reserved, then a zero IPv4 bound address and port.
+        /// </summary>
+        private static async Task SocksReplyAsync(Stream stream, byte status)
+        {
+            await stream.WriteAsync(new byte[] { SOCKS_VERSION, status, 0, 1, 0, 0, 0, 0, 0, 0 });
         }
 
         private static async Task WriteStatusAsync(Stream stream, string status, string headers = "")

@@ -16,16 +16,12 @@ namespace EmbedIO
 {
     public enum HttpListenerMode
     {
-        EmbedIO,
-        Microsoft
+        EmbedIO
     }
 
     public enum HttpVerbs
     {
-        Get,
-        Post,
-        Put,
-        Delete
+        Get
     }
 
     public delegate Task HttpExceptionHandlerCallback(IHttpContext context, IHttpException exception);
@@ -80,17 +76,17 @@ namespace EmbedIO
     {
         public List<string> UrlPrefixes { get; } = new List<string>();
 
-        public HttpListenerMode Mode { get; private set; }
-
         public WebServerOptions WithUrlPrefix(string urlPrefix)
         {
             UrlPrefixes.Add(urlPrefix);
             return this;
         }
 
+        /// <summary>
+        /// Every mode serves on System.Net.HttpListener here.
+        /// </summary>
         public WebServerOptions WithMode(HttpListenerMode mode)
         {
-            Mode = mode;
             return this;
         }
     }
