@@ -952,6 +952,7 @@ namespace Lantatro.App.ViewModels
         private async Task InitializeEnvironmentAsync()
         {
             await LoadSettingAsync();
+            await EnableHttpApiAsync();
             await LoadProxyFilterAsync();
             await GetAnnouncementsAsync();
             await GetProxyListAsync();

@@ -1,14 +1,19 @@
 /*
- * Stand-in for EmbedIO's WebServer on System.Net.HttpListener: it hands each request to the first
- * module whose base route starts its path, and turns a request no module serves, or an
- * HttpException, into a call of the HTTP exception handler.
+ * Stand-in for EmbedIO's WebServer with its own listener (HttpListenerMode.EmbedIO), which needs no
+ * URL reservation: a TcpListener on each prefix's address and port. It reads the request line and
+ * headers, hands the request to the first module whose base route starts its path, turns a request
+ * no module serves, or an HttpException, into a call of the HTTP exception handler, then writes the
+ * status line, Content-Type, Content-Length and the body and closes the connection.
  */
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.IO;
 using System.Net;
+using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using EmbedIO.WebApi;
 
@@ -28,9 +33,44 @@ namespace EmbedIO
 
     public interface IHttpContext
     {
-        HttpListenerRequest Request { get; }
+        HttpRequest Request { get; }
 
-        HttpListenerResponse Response { get; }
+        HttpResponse Response { get; }
+    }
+
+    public class HttpRequest
+    {
+        public string HttpMethod { get; internal set; }
+
+        public Uri Url { get; internal set; }
+    }
+
+    public class HttpResponse
+    {
+        private readonly MemoryStream _body = new MemoryStream();
+
+        public int StatusCode { get; set; } = 200;
+
+        public string ContentType { get; set; }
+
+        /// <summary>
+        /// The reason phrase, from the name of the status code.
+        /// </summary>
+        public string StatusDescription => Regex.Replace(((HttpStatusCode)StatusCode).ToString(), "(?<=[a-z])(?=[A-Z])", " ");
+
+        public Stream OutputStream => _body;
+
+        internal async Task SendAsync(Stream stream)
+        {
+            var head = new StringBuilder($"HTTP/1.1 {StatusCode} {StatusDescription}\r\n");
+            if (ContentType != null)
+            {
+                head.Append($"Content-Type: {ContentType}\r\n");
+            }
+            head.Append($"Content-Length: {_body.Length}\r\nConnection: close\r\n\r\n");
+            await stream.WriteAsync(Encoding.ASCII.GetBytes(head.ToString()));
+            await stream.WriteAsync(_body.ToArray());
+        }
     }
 
     public interface IHttpException
@@ -83,7 +123,7 @@ namespace EmbedIO
         }
 
         /// <summary>
-        /// Every mode serves on System.Net.HttpListener here.
+        /// EmbedIO, the only mode, serves on the stand-in's own listener.
         /// </summary>
         public WebServerOptions WithMode(HttpListenerMode mode)
         {
@@ -95,7 +135,8 @@ namespace EmbedIO
     {
         private readonly WebServerOptions _options;
         private readonly List<(string BaseRoute, WebApiModule Module)> _modules = new List<(string, WebApiModule)>();
-        private readonly HttpListener _listener = new HttpListener();
+        private readonly List<TcpListener> _listeners = new List<TcpListener>();
+        private bool _disposed;
         private HttpExceptionHandlerCallback _onHttpException = HttpExceptionHandler.Default;
 
         public WebServer(Func<WebServerOptions, WebServerOptions> configure)
@@ -119,76 +160,97 @@ namespace EmbedIO
         /// </summary>
         public async Task RunAsync()
         {
-            foreach (var prefix in _options.UrlPrefixes)
+            var accepts = new List<Task>();
+            foreach (var prefix in _options.UrlPrefixes.Select(x => new Uri(x)))
             {
-                _listener.Prefixes.Add(prefix);
+                var address = IPAddress.TryParse(prefix.Host, out var parsed) ? parsed : prefix.IsLoopback ? IPAddress.Loopback : IPAddress.Any;
+                var listener = new TcpListener(address, prefix.Port);
+                listener.Start();
+                _listeners.Add(listener);
+                accepts.Add(AcceptAsync(listener, prefix));
             }
-            _listener.Start();
-            while (_listener.IsListening)
+            await Task.WhenAll(accepts);
+        }
+
+        private async Task AcceptAsync(TcpListener listener, Uri prefix)
+        {
+            while (true)
             {
-                HttpListenerContext context;
+                TcpClient client;
                 try
                 {
-                    context = await _listener.GetContextAsync();
+                    client = await listener.AcceptTcpClientAsync();
                 }
-                catch (Exception) when (!_listener.IsListening)
+                catch (Exception) when (_disposed)
                 {
                     return;
                 }
-                _ = HandleAsync(new HttpContext(context));
+                _ = HandleAsync(client, prefix);
             }
         }
 
-        private async Task HandleAsync(HttpContext context)
+        private async Task HandleAsync(TcpClient client, Uri prefix)
         {
-            try
+            using (client)
             {
-                var path = context.Request.Url.AbsolutePath;
-                var handled = false;
-                foreach (var (baseRoute, module) in _modules.Where(x => path.StartsWith(x.BaseRoute + "/", StringComparison.OrdinalIgnoreCase)))
+                var stream = client.GetStream();
+                var reader = new StreamReader(stream, Encoding.ASCII);
+                var requestLine = (await reader.ReadLineAsync())?.Split(' ');
+                if (requestLine is null || requestLine.Length < 2)
                 {
-                    if (await module.HandleAsync(context, path.Substring(baseRoute.Length)))
+                    return;
+                }
+                while (!string.IsNullOrEmpty(await reader.ReadLineAsync()))
+                {
+                }
+                var context = new HttpContext(requestLine[0], new Uri(prefix, requestLine[1]));
+                try
+                {
+                    var path = context.Request.Url.AbsolutePath;
+                    var handled = false;
+                    foreach (var (baseRoute, module) in _modules.Where(x => path.StartsWith(x.BaseRoute + "/", StringComparison.OrdinalIgnoreCase)))
                     {
-                        handled = true;
-                        break;
+                        if (await module.HandleAsync(context, path.Substring(baseRoute.Length)))
+                        {
+                            handled = true;
+                            break;
+                        }
+                    }
+                    if (!handled)
+                    {
+                        throw new HttpException(404);
                     }
                 }
-                if (!handled)
+                catch (HttpException exception)
                 {
-                    throw new HttpException(404);
+                    await _onHttpException(context, exception);
                 }
-            }
-            catch (HttpException exception)
-            {
-                await _onHttpException(context, exception);
-            }
-            finally
-            {
-                context.Response.Close();
+                finally
+                {
+                    await context.Response.SendAsync(stream);
+                }
             }
         }
 
         public void Dispose()
         {
-            if (_listener.IsListening)
+            _disposed = true;
+            foreach (var listener in _listeners)
             {
-                _listener.Stop();
+                listener.Stop();
             }
-            _listener.Close();
         }
 
         private class HttpContext : IHttpContext
         {
-            private readonly HttpListenerContext _context;
-
-            public HttpContext(HttpListenerContext context)
+            public HttpContext(string httpMethod, Uri url)
             {
-                _context = context;
+                Request = new HttpRequest { HttpMethod = httpMethod, Url = url };
             }
 
-            public HttpListenerRequest Request => _context.Request;
+            public HttpRequest Request { get; }
 
-            public HttpListenerResponse Response => _context.Response;
+            public HttpResponse Response { get; } = new HttpResponse();
         }
     }
 
