@@ -763,7 +763,7 @@ namespace Lantatro.App.ViewModels
 
         private void SetSystemProxy()
         {
-            _systemProxy.SetProxy("127.0.0.1", Setting.LocalPort, ProxyProtocolType.AllHttp);
+            _systemProxy.SetProxy("127.0.0.1", LocalPort.Value, ProxyProtocolType.AllHttp);
             _systemProxy.SetProxyOverride(String.Join(";", _proxyOverride));
         }
 

@@ -1,6 +1,6 @@
 /*
  * Stand-in for HandyControl's dialogs: a panel named by the attached Token hosts them, each shown
- * over a dimmed layer until closed. The extensions give the dialog's view model its values and
+ * centred over a dimmed layer that covers the window and takes its clicks until closed. The extensions give the dialog's view model its values and
  * wait for its result, which is read once the view model's CloseAction runs.
  */
 using HandyControl.Controls;
@@ -28,12 +28,29 @@ namespace HandyControl.Controls
 
         public static void SetToken(DependencyObject element, string value) => element.SetValue(TokenProperty, value);
 
+        private static readonly ControlTemplate _template = CreateTemplate();
+
         private Panel _container;
+
+        /// <summary>
+        /// A border that draws the background around the content, placed by the content alignments.
+        /// </summary>
+        private static ControlTemplate CreateTemplate()
+        {
+            var border = new FrameworkElementFactory(typeof(Border));
+            border.SetValue(Border.BackgroundProperty, new TemplateBindingExtension(BackgroundProperty));
+            var presenter = new FrameworkElementFactory(typeof(ContentPresenter));
+            presenter.SetValue(HorizontalAlignmentProperty, new TemplateBindingExtension(HorizontalContentAlignmentProperty));
+            presenter.SetValue(VerticalAlignmentProperty, new TemplateBindingExtension(VerticalContentAlignmentProperty));
+            border.AppendChild(presenter);
+            return new ControlTemplate(typeof(Dialog)) { VisualTree = border };
+        }
 
         public static Dialog Show(object content, string token)
         {
             var dialog = new Dialog
             {
+                Template = _template,
                 Content = content,
                 Background = new SolidColorBrush(Color.FromArgb(0x80, 0, 0, 0)),
                 HorizontalContentAlignment = HorizontalAlignment.Center,
