@@ -4,7 +4,9 @@
  * with stop. start(local, remote, callback, arg) listens on the local "address:port", relays every
  * accepted connection to the remote "address:port" both ways, calls callback(arg, 0) once it
  * listens (or a non-zero code when it can't) and returns 0 once started. stop closes the listener
- * and every relay. One loaded module serves one tunnel at a time, as its functions take no handle.
+ * and every relay. As the functions take no handle, each ModuleMain call hands out a pair of its
+ * own from a fixed set of TUNNELS, each pair acting on a tunnel of its own, so that tunnels run side
+ * by side; stop gives the pair back. With every pair out, ModuleMain leaves the slots zero.
  *
  *   x86_64-w64-mingw32-gcc -O2 -shared -static-libgcc -o styx_x64.dll styx.c -lws2_32
  */
@@ -13,6 +15,7 @@
 #include <windows.h>
 #include <string.h>
 
+#define TUNNELS 16
 #define MAX_SOCKETS 1024
 #define EVENT_CONNECTED 0
 
@@ -24,10 +27,23 @@ struct pump_args
     SOCKET to;
 };
 
+struct tunnel
+{
+    int handed;
+    SOCKET listener;
+    SOCKET sockets[MAX_SOCKETS];
+    struct addrinfo *remote_address;
+};
+
+/* A tunnel and the listener or client socket that a thread serves of it. */
+struct thread_args
+{
+    struct tunnel *tunnel;
+    SOCKET socket;
+};
+
 static CRITICAL_SECTION lock;
-static SOCKET listener = INVALID_SOCKET;
-static SOCKET sockets[MAX_SOCKETS];
-static struct addrinfo *remote_address;
+static struct tunnel tunnels[TUNNELS];
 
 /* Splits "address:port" or "[address]:port" and resolves it. */
 static int resolve(const char *text, int passive, struct addrinfo **result)
@@ -59,16 +75,16 @@ static int resolve(const char *text, int passive, struct addrinfo **result)
 }
 
 /* Keeps a relay's socket so that stop can end it; returns 0 when there is no room. */
-static int track(SOCKET socket, SOCKET replace)
+static int track(struct tunnel *tunnel, SOCKET socket, SOCKET replace)
 {
     int i;
     int done = 0;
     EnterCriticalSection(&lock);
     for (i = 0; i < MAX_SOCKETS && !done; i++)
     {
-        if (sockets[i] == replace)
+        if (tunnel->sockets[i] == replace)
         {
-            sockets[i] = socket;
+            tunnel->sockets[i] = socket;
             done = 1;
         }
     }
@@ -101,18 +117,42 @@ end:
     return 0;
 }
 
+/* Runs routine on a thread of its own with the tunnel and socket; returns 0 when it can't. */
+static int run(LPTHREAD_START_ROUTINE routine, struct tunnel *tunnel, SOCKET socket)
+{
+    struct thread_args *args = HeapAlloc(GetProcessHeap(), 0, sizeof *args);
+    HANDLE thread;
+    if (args == NULL)
+    {
+        return 0;
+    }
+    args->tunnel = tunnel;
+    args->socket = socket;
+    thread = CreateThread(NULL, 0, routine, args, 0, NULL);
+    if (thread == NULL)
+    {
+        HeapFree(GetProcessHeap(), 0, args);
+        return 0;
+    }
+    CloseHandle(thread);
+    return 1;
+}
+
 static DWORD WINAPI relay(LPVOID parameter)
 {
-    SOCKET client = (SOCKET)parameter;
+    struct thread_args args = *(struct thread_args *)parameter;
+    struct tunnel *tunnel = args.tunnel;
+    SOCKET client = args.socket;
     SOCKET remote = INVALID_SOCKET;
     struct addrinfo *address;
 
-    if (!track(client, INVALID_SOCKET))
+    HeapFree(GetProcessHeap(), 0, parameter);
+    if (!track(tunnel, client, INVALID_SOCKET))
     {
         closesocket(client);
         return 0;
     }
-    for (address = remote_address; address != NULL; address = address->ai_next)
+    for (address = tunnel->remote_address; address != NULL; address = address->ai_next)
     {
         remote = socket(address->ai_family, address->ai_socktype, address->ai_protocol);
         if (remote != INVALID_SOCKET && connect(remote, address->ai_addr, (int)address->ai_addrlen) == 0)
@@ -125,7 +165,7 @@ static DWORD WINAPI relay(LPVOID parameter)
         }
         remote = INVALID_SOCKET;
     }
-    if (remote != INVALID_SOCKET && track(remote, INVALID_SOCKET))
+    if (remote != INVALID_SOCKET && track(tunnel, remote, INVALID_SOCKET))
     {
         struct pump_args forth = { client, remote };
         struct pump_args back = { remote, client };
@@ -136,49 +176,43 @@ static DWORD WINAPI relay(LPVOID parameter)
             WaitForSingleObject(thread, INFINITE);
             CloseHandle(thread);
         }
-        track(INVALID_SOCKET, remote);
+        track(tunnel, INVALID_SOCKET, remote);
     }
     if (remote != INVALID_SOCKET)
     {
         closesocket(remote);
     }
-    track(INVALID_SOCKET, client);
+    track(tunnel, INVALID_SOCKET, client);
     closesocket(client);
     return 0;
 }
 
 static DWORD WINAPI accept_loop(LPVOID parameter)
 {
-    SOCKET server = (SOCKET)parameter;
+    struct thread_args args = *(struct thread_args *)parameter;
+    HeapFree(GetProcessHeap(), 0, parameter);
     for (;;)
     {
-        SOCKET client = accept(server, NULL, NULL);
-        HANDLE thread;
+        SOCKET client = accept(args.socket, NULL, NULL);
         if (client == INVALID_SOCKET)
         {
             return 0;
         }
-        thread = CreateThread(NULL, 0, relay, (LPVOID)client, 0, NULL);
-        if (thread == NULL)
+        if (!run(relay, args.tunnel, client))
         {
             closesocket(client);
-        }
-        else
-        {
-            CloseHandle(thread);
         }
     }
 }
 
-static int __cdecl server_start(const char *local, const char *remote, event_callback callback, void *arg)
+static int server_start(struct tunnel *tunnel, const char *local, const char *remote, event_callback callback, void *arg)
 {
     WSADATA data;
     struct addrinfo *local_address = NULL;
     SOCKET server = INVALID_SOCKET;
-    HANDLE thread;
     int code = 0;
 
-    if (listener != INVALID_SOCKET)
+    if (tunnel->listener != INVALID_SOCKET)
     {
         code = WSAEADDRINUSE;
     }
@@ -188,12 +222,12 @@ static int __cdecl server_start(const char *local, const char *remote, event_cal
     }
     else
     {
-        if (remote_address != NULL)
+        if (tunnel->remote_address != NULL)
         {
-            freeaddrinfo(remote_address);
-            remote_address = NULL;
+            freeaddrinfo(tunnel->remote_address);
+            tunnel->remote_address = NULL;
         }
-        if (resolve(local, 1, &local_address) != 0 || resolve(remote, 0, &remote_address) != 0)
+        if (resolve(local, 1, &local_address) != 0 || resolve(remote, 0, &tunnel->remote_address) != 0)
         {
             code = WSAHOST_NOT_FOUND;
         }
@@ -210,15 +244,13 @@ static int __cdecl server_start(const char *local, const char *remote, event_cal
     }
     if (code == 0)
     {
-        listener = server;
+        tunnel->listener = server;
         callback(arg, EVENT_CONNECTED);
-        thread = CreateThread(NULL, 0, accept_loop, (LPVOID)server, 0, NULL);
-        if (thread != NULL)
+        if (run(accept_loop, tunnel, server))
         {
-            CloseHandle(thread);
             return 0;
         }
-        listener = INVALID_SOCKET;
+        tunnel->listener = INVALID_SOCKET;
         code = (int)GetLastError();
     }
     if (server != INVALID_SOCKET)
@@ -229,40 +261,77 @@ static int __cdecl server_start(const char *local, const char *remote, event_cal
     return code != 0 ? code : -1;
 }
 
-static void __cdecl server_stop(void)
+static void server_stop(struct tunnel *tunnel)
 {
     int i;
     EnterCriticalSection(&lock);
-    if (listener != INVALID_SOCKET)
+    if (tunnel->listener != INVALID_SOCKET)
     {
-        closesocket(listener);
-        listener = INVALID_SOCKET;
+        closesocket(tunnel->listener);
+        tunnel->listener = INVALID_SOCKET;
     }
     for (i = 0; i < MAX_SOCKETS; i++)
     {
-        if (sockets[i] != INVALID_SOCKET)
+        if (tunnel->sockets[i] != INVALID_SOCKET)
         {
-            shutdown(sockets[i], SD_BOTH);
+            shutdown(tunnel->sockets[i], SD_BOTH);
         }
+    }
+    tunnel->handed = 0;
+    LeaveCriticalSection(&lock);
+}
+
+/* The start and stop pair of tunnel n. */
+#define PAIR(n) \
+    static int __cdecl start_##n(const char *local, const char *remote, event_callback callback, void *arg) \
+    { \
+        return server_start(&tunnels[n], local, remote, callback, arg); \
+    } \
+    static void __cdecl stop_##n(void) \
+    { \
+        server_stop(&tunnels[n]); \
+    }
+#define ENTRY(n) { (void *)start_##n, (void *)stop_##n }
+
+PAIR(0) PAIR(1) PAIR(2) PAIR(3) PAIR(4) PAIR(5) PAIR(6) PAIR(7)
+PAIR(8) PAIR(9) PAIR(10) PAIR(11) PAIR(12) PAIR(13) PAIR(14) PAIR(15)
+
+static void *const pairs[TUNNELS][2] =
+{
+    ENTRY(0), ENTRY(1), ENTRY(2), ENTRY(3), ENTRY(4), ENTRY(5), ENTRY(6), ENTRY(7),
+    ENTRY(8), ENTRY(9), ENTRY(10), ENTRY(11), ENTRY(12), ENTRY(13), ENTRY(14), ENTRY(15)
+};
+
+__declspec(dllexport) void __cdecl ModuleMain(void **slots)
+{
+    int n;
+    EnterCriticalSection(&lock);
+    for (n = 0; n < TUNNELS && tunnels[n].handed; n++)
+    {
+    }
+    if (n < TUNNELS)
+    {
+        tunnels[n].handed = 1;
+        slots[0] = pairs[n][0];
+        slots[1] = pairs[n][1];
     }
     LeaveCriticalSection(&lock);
 }
 
-__declspec(dllexport) void __cdecl ModuleMain(void **slots)
-{
-    slots[0] = (void *)server_start;
-    slots[1] = (void *)server_stop;
-}
-
 BOOL WINAPI DllMain(HINSTANCE instance, DWORD reason, LPVOID reserved)
 {
+    int n;
     int i;
     if (reason == DLL_PROCESS_ATTACH)
     {
         InitializeCriticalSection(&lock);
-        for (i = 0; i < MAX_SOCKETS; i++)
+        for (n = 0; n < TUNNELS; n++)
         {
-            sockets[i] = INVALID_SOCKET;
+            tunnels[n].listener = INVALID_SOCKET;
+            for (i = 0; i < MAX_SOCKETS; i++)
+            {
+                tunnels[n].sockets[i] = INVALID_SOCKET;
+            }
         }
     }
     return TRUE;
