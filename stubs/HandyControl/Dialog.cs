@@ -1,7 +1,8 @@
 /*
  * Stand-in for HandyControl's dialogs: a panel named by the attached Token hosts them, each shown
- * centred over a dimmed layer that covers the window and takes its clicks until closed. The extensions give the dialog's view model its values and
- * wait for its result, which is read once the view model's CloseAction runs.
+ * centred over a dimmed layer that covers the window and takes its clicks until closed. The
+ * extensions give the dialog's view model its values and wait for its result, which is read once
+ * the view model's CloseAction runs.
  */
 using HandyControl.Controls;
 using System;
