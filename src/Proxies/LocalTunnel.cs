@@ -36,9 +36,10 @@ namespace Lantatro.App.Proxies
             try
             {
                 _funcs = new NativeFuncs(DllFilePath);
+                // Added before Startup, which hands the native side the handlers it holds then.
+                _funcs.ConnectionEvent += ConnectionEvent;
                 if (_funcs.Startup(LocalAddress, RemoteAddress))
                 {
-                    _funcs.ConnectionEvent += ConnectionEvent;
                     // Completes with the first event code the native side reports; later events do
                     // not change this result.
                     EventType @event = await _funcs.Task;

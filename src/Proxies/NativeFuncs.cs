@@ -3,8 +3,8 @@
  * through one exported entry point. The class is itself a TaskCompletionSource. The handler added
  * in the constructor completes Task with the first connection event, and Startup cancels Task when
  * loading or starting fails. A caller therefore awaits Task only after Startup returns true.
- * Dispose calls the stop function and drops both delegates, so after it Shutdown and Dispose
- * invoke nothing.
+ * Dispose calls the stop function, drops both delegates and frees the handle given to start, so
+ * after it Shutdown and Dispose invoke nothing.
  */
 using System;
 using System.Runtime.InteropServices;
@@ -23,6 +23,7 @@ namespace Lantatro.App.Proxies
         private readonly string _dllFilePath;
         private ServerStart? _serverStart;
         private ServerStop? _serverStop;
+        private GCHandle _handle;
         public event SXEventCallback ConnectionEvent;
 
         public NativeFuncs(string dllFilePath)
@@ -55,10 +56,10 @@ namespace Lantatro.App.Proxies
                     return false;
                 }
 
-                // ModuleMain receives the address of this two-slot array and fills it: slot 0 is
-                // read as the start function and slot 1 as the stop function. A slot left zero
+                // ModuleMain receives the address of this pinned two-slot array and fills it: slot 0
+                // is read as the start function and slot 1 as the stop function. A slot left zero
                 // makes GetDelegateForFunctionPointer throw, and the catch turns that into false.
-                IntPtr[] array = new IntPtr[2];
+                IntPtr[] array = GC.AllocateArray<IntPtr>(2, pinned: true);
                 (Marshal.GetDelegateForFunctionPointer(address, typeof(CallModuleMain)) as CallModuleMain)
                     ?.Invoke(Marshal.UnsafeAddrOfPinnedArrayElement(array, 0));
                 
@@ -93,7 +94,8 @@ namespace Lantatro.App.Proxies
             // The handle given to the start function refers to this instance. The ConnectionEvent
             // delegate is passed as it stands at this call.
             GC.KeepAlive(this);
-            var hWndConnEvent = GCHandle.ToIntPtr(GCHandle.Alloc(this));
+            _handle = GCHandle.Alloc(this);
+            var hWndConnEvent = GCHandle.ToIntPtr(_handle);
             int value = _serverStart(localAddress, remoteAddress, ConnectionEvent, hWndConnEvent);
             // A return of zero means started; any other value cancels Task, disposes and returns
             // false.
@@ -112,6 +114,7 @@ namespace Lantatro.App.Proxies
             try
             {
                 _serverStop?.Invoke();
+                _serverStop = null;
 			    Dispose();
             }
             catch (Exception)
@@ -126,6 +129,10 @@ namespace Lantatro.App.Proxies
                 _serverStop?.Invoke();
                 _serverStart = null;
                 _serverStop = null;
+                if (_handle.IsAllocated)
+                {
+                    _handle.Free();
+                }
             }
             catch (Exception)
             {
