@@ -31,7 +31,12 @@ namespace Lantatro.App.Proxies
             try
             {
                 tcpTable = System.Runtime.InteropServices.Marshal.AllocHGlobal(tableSize);
-                NativeMethods.GetExtendedTcpTable(tcpTable, ref tableSize, true, addressFamilyInt, NativeMethods.TCP_TABLE_OPTIONS.TCP_TABLE_OWNER_PID_ALL, 0);
+                // A non-zero return, as when the table grew since the first call, leaves the buffer
+                // unfilled and ends the lookup with 0.
+                if (NativeMethods.GetExtendedTcpTable(tcpTable, ref tableSize, true, addressFamilyInt, NativeMethods.TCP_TABLE_OPTIONS.TCP_TABLE_OWNER_PID_ALL, 0) != 0)
+                {
+                    return 0;
+                }
 
                 // The table starts with a 4-byte row count and the rows follow it, which is why
                 // both row pointers below begin at tcpTable + 4.
