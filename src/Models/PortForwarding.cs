@@ -82,8 +82,13 @@ namespace Lantatro.App.Models
                     Token = token
                 }
             }, reporter);
-            // The port is bound before StartAsync first awaits.
+            // The port is bound before StartAsync first awaits; a port that can't be bound is freed.
             _ = listener.StartAsync();
+            if (!listener.IsRunning)
+            {
+                Free();
+                return;
+            }
             Proxy = proxy;
             Using = true;
         }

@@ -965,7 +965,7 @@ namespace Lantatro.App.ViewModels
         private async Task<bool> CheckBalanceAsync()
         {
             await GetMeAsync();
-            if (Customer.Balance > 0)
+            if (Customer?.Balance > 0)
             {
                 return true;
             }
@@ -1106,6 +1106,7 @@ namespace Lantatro.App.ViewModels
             }
             else
             {
+                await tunnel.StopAsync();
                 throw new TimeoutException();
             }
 
@@ -1136,22 +1137,20 @@ namespace Lantatro.App.ViewModels
                 await existTunnel.StopAsync();
                 LocalTunnels.Remove(remoteAddress);
             }
-            else
+
+            var port = TcpHelper.GetAvailablePort(49452, 49552);
+            var localEndPoint = new IPEndPoint(IPAddress.Loopback, port);
+            try
             {
-                var port = TcpHelper.GetAvailablePort(49452, 49552);
-                var localEndPoint = new IPEndPoint(IPAddress.Loopback, port);
-                try
+                var tunnel = await StartLocalTunnelAsync(localEndPoint, remoteEndPoint);
+                if (tunnel.IsConnected)
                 {
-                    var tunnel = await StartLocalTunnelAsync(localEndPoint, remoteEndPoint);
-                    if (tunnel.IsConnected)
-                    {
-                        LocalTunnels.Add(remoteAddress, tunnel);
-                        return tunnel.LocalEndPoint;
-                    }
+                    LocalTunnels.Add(remoteAddress, tunnel);
+                    return tunnel.LocalEndPoint;
                 }
-                catch (TimeoutException)
-                {
-                }
+            }
+            catch (TimeoutException)
+            {
             }
             /* Create Local Tunnel Failure */
             return null;
@@ -1209,7 +1208,12 @@ namespace Lantatro.App.ViewModels
                     }
                 };
                 ProxyListener = new ProxyListener(configuration, _reporter);
-                Task.Run(ProxyListener.StartAsync);
+                // StartNew completes once StartAsync has bound the port or failed to.
+                await Task.Factory.StartNew(ProxyListener.StartAsync);
+                if (!ProxyListener.IsRunning)
+                {
+                    return;
+                }
                 IsConnected = true;
                 ConnectedProxy = proxy;
                 if (Proxies.Any(x => x.RealAddress == proxy.RealAddress))
@@ -1246,7 +1250,15 @@ namespace Lantatro.App.ViewModels
             }
 
             var localEndPoint = await ConnectLocalTunnelAsync(proxy);
+            if (localEndPoint is null)
+            {
+                return;
+            }
             forwarding.Forward(token, proxy, localEndPoint, _reporter);
+            if (!forwarding.Using)
+            {
+                return;
+            }
             await _dialog.SuccessAsync(L("Text.Proxy.Dialog.Forward.Success.Title"), L("Text.Proxy.Dialog.Forward.Success.Content"));
         }
 
