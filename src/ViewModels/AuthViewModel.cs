@@ -177,6 +177,7 @@ public class AuthViewModel : BindableBase
             await _dialog.ErrorAsync(
                 L("Text.Auth.Login.Dialog.SaveFailed.Title"),
                 L("Text.Auth.Login.Dialog.SaveFailed.Content"));
+            return;
         }
 
         if (await _identityManager.InitializeJwtTokenAsync())
