@@ -18,9 +18,8 @@ namespace Lantatro.App.Proxies
         {
             IntPtr tcpTable = IntPtr.Zero;
             int tableSize = 0;
-            // 2 and 23 are the Winsock address-family values for IPv4 and IPv6, so any family
-            // other than InterNetwork is treated as IPv6.
-            int addressFamilyInt = addressFamily == AddressFamily.InterNetwork ? 2 : 23;
+            // Any family other than InterNetwork is treated as IPv6.
+            int addressFamilyInt = (int)(addressFamily == AddressFamily.InterNetwork ? AddressFamily.InterNetwork : AddressFamily.InterNetworkV6);
             // The first call passes no buffer, only to learn the needed size through tableSize; a
             // zero return here ends the lookup with 0.
             if (NativeMethods.GetExtendedTcpTable(tcpTable, ref tableSize, false, addressFamilyInt, NativeMethods.TCP_TABLE_OPTIONS.TCP_TABLE_OWNER_PID_ALL, 0) == 0)

@@ -1018,7 +1018,7 @@ namespace Lantatro.App.ViewModels
                 return;
             }
 
-            ProxyPages = Convert.ToInt32(Math.Ceiling(Convert.ToDouble(items.TotalCount) / 50));
+            ProxyPages = Convert.ToInt32(Math.Ceiling(Convert.ToDouble(items.TotalCount) / MAX_RESULT_COUNT));
             Proxies.Clear();
             Proxies.AddRange(items.Items);
         }
@@ -1031,7 +1031,7 @@ namespace Lantatro.App.ViewModels
                 return;
             }
 
-            HistoryPages = Convert.ToInt32(Math.Ceiling(Convert.ToDouble(items.TotalCount) / 50));
+            HistoryPages = Convert.ToInt32(Math.Ceiling(Convert.ToDouble(items.TotalCount) / MAX_RESULT_COUNT));
             Histories.Clear();
             Histories.AddRange(items.Items);
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Windows.Controls;
+using Lantatro.App.Enums;
 using Prism.Regions;
 
 namespace Lantatro.App.Views;
@@ -21,6 +22,6 @@ public partial class AuthView : UserControl
     protected override void OnInitialized(EventArgs e)
     {
         base.OnInitialized(e);
-        _regionManager.RequestNavigate("AuthRegion", nameof(LoginView));
+        _regionManager.RequestNavigate(Regions.AuthRegion, nameof(LoginView));
     }
 }

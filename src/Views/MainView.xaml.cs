@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using Lantatro.App.Enums;
 using Prism.Regions;
 
 namespace Lantatro.App.Views;
@@ -24,12 +25,12 @@ public partial class MainView : UserControl
     protected override void OnInitialized(EventArgs e)
     {
         base.OnInitialized(e);
-        _regionManager.RequestNavigate("MainRegion", nameof(AnnouncementView));
+        _regionManager.RequestNavigate(Regions.MainRegion, nameof(AnnouncementView));
     }
 
     private void Navigate(object sender, RoutedEventArgs e)
     {
-        if (sender is FrameworkElement ctl && ctl.Tag is string uri) _regionManager.RequestNavigate("MainRegion", uri);
+        if (sender is FrameworkElement ctl && ctl.Tag is string uri) _regionManager.RequestNavigate(Regions.MainRegion, uri);
     }
 
     private void DisplayStatus(object sender, RoutedEventArgs e)
