@@ -101,10 +101,9 @@ namespace Lantatro.App.AbpModels
 		public virtual Guid? CreatorId => _creatorId;
 	}
 
-	//
-	// 摘要:
-	//     Defines a standard entity.
-	//
+	/// <summary>
+	/// Defines a standard entity.
+	/// </summary>
 	public abstract class Entity<TKey> : BindableBase
 	{
 		private TKey _id;

@@ -15,7 +15,7 @@ namespace Lantatro.App.Models;
 /// Identity comes from the Guid-keyed base class. Every property here is nullable except
 /// ProxyStatus, so an unset value reads as null rather than zero or an empty string.
 /// </summary>
-public class Proxy : Lantatro.App.AbpModels.Entity<Guid>
+public class Proxy : Entity<Guid>
 {
     private string? proxyName;
     public string? ProxyName//代理名称

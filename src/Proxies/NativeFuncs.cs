@@ -95,8 +95,8 @@ namespace Lantatro.App.Proxies
             // delegate is passed as it stands at this call.
             GC.KeepAlive(this);
             _handle = GCHandle.Alloc(this);
-            var hWndConnEvent = GCHandle.ToIntPtr(_handle);
-            int value = _serverStart(localAddress, remoteAddress, ConnectionEvent, hWndConnEvent);
+            var instancePointer = GCHandle.ToIntPtr(_handle);
+            int value = _serverStart(localAddress, remoteAddress, ConnectionEvent, instancePointer);
             // A return of zero means started; any other value cancels Task, disposes and returns
             // false.
             if (value == 0)

@@ -33,7 +33,7 @@ namespace Lantatro.App.ViewModels
 {
     public class MainViewModel : BindableBase
     {
-        #region Constans
+        #region Constants
         private const String PROXY_FILTER_FILE = ".limitproxy.request";
         private const String TUNNEL_DLL_X32 = "styx_x86.dll";
         private const String TUNNEL_DLL_X64 = "styx_x64.dll";
@@ -1096,8 +1096,8 @@ namespace Lantatro.App.ViewModels
         private async Task<LocalTunnel> StartLocalTunnelAsync(IPEndPoint localEndPoint, IPEndPoint remoteEndPoint)
         {
             String dll = Is64BitProcess ? TUNNEL_DLL_X64 : TUNNEL_DLL_X32;
-            String dir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Thirdparties", dll);
-            var tunnel = new LocalTunnel(dir, localEndPoint, remoteEndPoint);
+            String dllFilePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Thirdparties", dll);
+            var tunnel = new LocalTunnel(dllFilePath, localEndPoint, remoteEndPoint);
             var startTask = tunnel.StartAsync();
             var delayTask = Task.Delay(TimeSpan.FromSeconds(15));
             if (startTask == await Task.WhenAny(startTask, delayTask))
@@ -1309,8 +1309,7 @@ namespace Lantatro.App.ViewModels
                 }
                 _apps.Add(remotePid, app);
             }
-            var app2 = _apps[remotePid];
-            connection.Application = app2.Name;
+            connection.Application = _apps[remotePid].Name;
             return connection;
         }
 
