@@ -39,7 +39,7 @@ namespace Lantatro.App.Proxies
 
                 // The table starts with a 4-byte row count and the rows follow it, which is why
                 // both row pointers below begin at tcpTable + 4.
-                var size = (int)System.Runtime.InteropServices.Marshal.PtrToStructure(tcpTable, typeof(int));
+                var rowCount = (int)System.Runtime.InteropServices.Marshal.PtrToStructure(tcpTable, typeof(int));
                 // Example: port 1880 is 0x0758 and becomes 0x5807, the byte order in which the
                 // table stores local ports.
                 uint port = ToNetworkByteOrder((uint)localPort);
@@ -48,7 +48,7 @@ namespace Lantatro.App.Proxies
                     unsafe
                     {
                         var tcpPtr = (TcpRow*)(tcpTable + 4).ToPointer();
-                        for (int i = 0; i < size; i++)
+                        for (int i = 0; i < rowCount; i++)
                         {
                             // Rows in every state are scanned, so the first match wins, whether it
                             // is a listener or a connection.
@@ -66,7 +66,7 @@ namespace Lantatro.App.Proxies
                     {
 
                         var tcp6Ptr = (Tcp6Row*)(tcpTable + 4).ToPointer();
-                        for (int i = 0; i < size; i++)
+                        for (int i = 0; i < rowCount; i++)
                         {
                             if (tcp6Ptr->localPort == port)
                             {
